@@ -1,0 +1,100 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using System;
+
+namespace gc_commons.Devices
+{
+    public class DeviceFactory
+    {
+        public static Device buildDevice(string ipAddress)
+        {
+            Device dev;
+            GCConnect gcConnect = new GCConnect();
+            bool gc100Connected = false;
+            try
+            {
+                gc100Connected = gcConnect.ConnectTcp(ipAddress.ToString(), 4998);
+            }
+            catch (TimeoutException) { gc100Connected = false; }
+            // A failed connection on port 4998 is taken to mean the unit only speaks Telnet, so
+            // the version query is skipped.
+            if (gc100Connected)
+            {
+                string resp = gcConnect.RunCommandAnyResponse("getversion\r");
+                gcConnect.DisconnectTcp();
+                // The reply is trimmed so trailing carriage returns do not reach the version
+                // pattern.
+                dev = buildDeviceFromVersion(resp.Trim());
+                dev.Address = ipAddress;
+                try
+                {
+                    dev.Populate();
+                }
+                catch (WebException)
+                {
+                    // Returns null when the device's web details cannot be fetched; callers must
+                    // handle null.
+                    return null;
+                }
+            }
+            else
+            {
+                dev = new GC200();//If it won't connect, it's Telnet only and that means GC200.
+                dev.Address = ipAddress;
+                try
+                {
+                    dev.Populate();
+                }
+                catch (WebException)
+                {
+                    return null;
+                }
+            }
+            return dev;
+        }
+        public static GC200 buildGC200Device(string IPAddress)
+        {
+            GC200 gC200Device = new GC200();
+            gC200Device.Address = IPAddress;
+            try
+            {
+                gC200Device.Populate();
+            }
+            catch (WebException)
+            {
+                return null;
+            }
+            return gC200Device;
+        }
+
+        public static Device buildDeviceFromVersion(string version)
+        {
+            Device dev;
+            //Make sure we're dealing with a new style version,
+            //Which will always start with the model number, then a dash
+            if (Regex.IsMatch(version, @"\d{3}-\d{4}-\d+.*"))
+            {
+                // The 710-4 check must come before the 2000/3000 check, since a GC200 version
+                // could also contain those digits.
+                if (version.Contains("710-4"))
+                {
+                    dev = new GC200();
+                }
+                else if (version.Contains("2000") || version.Contains("3000"))//Flex makes up 2000 and 3000 products
+                {
+                    dev = new Flex();
+                }
+                else
+                {
+                    dev = new iTach();
+                }
+            }
+            else//otherwise, it's a GC100
+            {
+                dev = new GC100();
+            }
+            dev.Version = version;
+            return dev;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace gc_commons.Learners
+{
+    public class iTachLearner : TcpLearner
+    {
+
+        public iTachLearner() { }
+    }
+}
