@@ -90,5 +90,9 @@ namespace gc_commons.Devices
         {
             return false;
         }
+
+        internal override void Populate()
+        {
+        }
     }
 }

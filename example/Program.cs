@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using gc_commons;
+using gc_commons.Devices;
+using OEMConfigurator;
+
+namespace Example
+{
+    /// <summary>
+    /// Finds the units on the network by their beacons, identifies each one, brands each Flex
+    /// with the OEM's names, picks the OEM web pages for each Flex and GC200, and learns one IR
+    /// code from the iTach.
+    /// </summary>
+    class Program
+    {
+        static void Main()
+        {
+            var heard = new ConcurrentDictionary<string, Device>();
+            var listener = new BeaconListener();
+            listener.Start(beacon => heard.TryAdd(beacon.Device.Address, beacon.Device));
+            Thread.Sleep(3000);
+            listener.Stop();
+
+            OEMConfig oem = OEMConfig.fetch();
+            iTach itach = null;
+            foreach (Device beacon in heard.Values.OrderBy(device => device.Address))
+            {
+                Console.WriteLine("{0} at {1}: {2}, version {3}, MAC {4}, needs upgrade: {5}",
+                    beacon.GetType().Name, beacon.Address, beacon.Model, beacon.Version, beacon.MAC_Address, beacon.NeedsUpgrade());
+                Device unit = DeviceFactory.buildDevice(beacon.Address);
+                Console.WriteLine("  read from the unit: {0}, version {1}, MAC {2}", unit.Model, unit.Version, unit.MAC_Address);
+                if (unit is Flex flex)
+                {
+                    string model = flex.IsWifi() ? oem.FlexWifiModel : flex.IsPOE() ? oem.FlexIPPOEModel : oem.FlexIPModel;
+                    flex.SetBrand(oem.Make, model, oem.Host);
+                    Device branded = DeviceFactory.buildDevice(flex.Address);
+                    Console.WriteLine("  branded: {0} {1}", branded.Make, branded.Model);
+                    PrintPages(oem.GetFlexWebFiles(flex.IsWifi()));
+                }
+                else if (unit is GC200 gc200)
+                {
+                    Console.WriteLine("  web pages {0}, need upgrade: {1}", gc200.WebpageVersion, gc200.WebNeedsUpgrade());
+                    PrintPages(oem.GetGC200WebFiles(gc200.IsIR() ? OEMConfig.IR : gc200.IsHDMI() ? OEMConfig.HDMI : gc200.IsRelay() ? OEMConfig.RELAY : OEMConfig.SL));
+                }
+                else if (unit is iTach)
+                {
+                    itach = (iTach)unit;
+                }
+            }
+
+            var learned = new BlockingCollection<string>();
+            var learner = itach.GetNewLearner();
+            learner.StartLearn(text => learned.Add(text));
+            Console.WriteLine("Learning from the iTach at {0}...", itach.Address);
+            Code code = CodeFormatter.CodeFromLearnedCommand(learned.Take());
+            learner.StopLearn();
+            learner.Disconnect();
+            Console.WriteLine("  GC:            {0}", code.ToStringGC());
+            Console.WriteLine("  GC compressed: {0}", code.ToStringGCCompressed());
+            Console.WriteLine("  hex:           {0}", code.ToStringHex());
+            Console.WriteLine("  JSON:          {0}", code.ToStringJson());
+        }
+
+        static void PrintPages(WebFile[] pages)
+        {
+            Console.WriteLine("  OEM web pages: {0}", string.Join(", ", pages.Select(page => page.Filename)));
+        }
+    }
+}

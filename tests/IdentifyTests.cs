@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using gc_commons;
+using gc_commons.Devices;
+using Xunit;
+using static Tests.StandInUnits;
+
+namespace Tests
+{
+    [Collection("units")]
+    public class IdentifyTests
+    {
+        [Fact]
+        public void BuildDeviceIdentifiesEachUnit()
+        {
+            var itach = Assert.IsType<iTach>(DeviceFactory.buildDevice(ITACH_IP));
+            Assert.Equal(new[] { "iTach WF2IR", "710-1001-05", "02000000A002" }, new[] { itach.Model, itach.Version, itach.MAC_Address });
+
+            var flex = Assert.IsType<Flex>(DeviceFactory.buildDevice(FLEX_IP));
+            Assert.Equal(new[] { "Flex WiFi", "710-2000-21", "02000000A003", "xxx-xxxx-10" }, new[] { flex.Model, flex.Version, flex.MAC_Address, flex.PCB });
+
+            var gc200 = Assert.IsType<GC200>(DeviceFactory.buildDevice(GC200_IP));
+            Assert.Equal(new[] { "GC200 IR", "710-4001-03", "02000000A004", "IR" }, new[] { gc200.Model, gc200.Version, gc200.MAC_Address, gc200.Line });
+            GC200 direct = DeviceFactory.buildGC200Device(GC200_IP);
+            Assert.Equal(new[] { "SI0004", GC200_IP, "710-4001-03" }, new[] { direct.SerialNumber, direct.UnitAddress, direct.Version });
+
+            Assert.Null(DeviceFactory.buildDevice(NOBODY_IP));
+            Assert.Null(DeviceFactory.buildGC200Device(NOBODY_IP));
+        }
+
+        [Fact]
+        public void BuildDeviceReadsTheGC100sMacWithSendARP()
+        {
+            var gc100 = Assert.IsType<GC100>(DeviceFactory.buildDevice(GC100_IP));
+            Assert.Equal("GC-100-12", gc100.Model);
+            Assert.EndsWith("3.0-12", gc100.Version);
+            // 127.0.0.5 belongs to lo, so the MAC is lo's hardware address.
+            string lo = File.ReadAllText("/sys/class/net/lo/address").Trim().Replace(":", "").ToUpperInvariant();
+            Assert.Equal(lo, gc100.MAC_Address);
+        }
+
+        [Fact]
+        public void CommandSession()
+        {
+            var conn = new GCConnect();
+            Assert.True(conn.ConnectTcp(ITACH_IP));
+            Assert.Equal("710-1001-05\r", conn.RunCommand("getversion\r"));
+            Assert.Equal("MACaddress,02000000A002\r", conn.RunCommand("getmac\r", "MACaddress"));
+            Assert.Equal("IR Learner Disabled\r", conn.RunCommand("stop_IRL\r", new[] { "IR Learner Enabled", "IR Learner Disabled" }));
+            Assert.True(new iTach().Error_Codes.Contains(conn.RunCommandAnyResponse("bogus\r").Trim()));
+
+            conn.SendHex("67 65 74 76 65 72 73 69 6F 6E 0D");
+            for (int wait = 0; wait < 30 && !conn.GetResponseData().EndsWith("\r"); wait++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal("37 31 30 2D 31 30 30 31 2D 30 35 0D", conn.GetHexResponse());
+
+            conn.Timeout = 500;
+            Assert.Throws<TimeoutException>(() => conn.RunCommand("getversion\r", "never sent"));
+            conn.DisconnectTcp();
+        }
+
+        [Fact]
+        public void BeaconListenerHearsEveryUnit()
+        {
+            // Mono's own sockets share the port (it sets SO_REUSEADDR), so another program holds it.
+            var holder = Process.Start(new ProcessStartInfo("python3", "-c \"import socket,sys; s=socket.socket(socket.AF_INET,socket.SOCK_DGRAM); s.bind(('',9131)); print('held',flush=True); sys.stdin.read()\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            });
+            Assert.Equal("held", holder.StandardOutput.ReadLine());
+            Assert.Throws<BeaconListener.BeaconPortBusyException>(() => new BeaconListener().Start(beacon => { }));
+            holder.StandardInput.Close();
+            holder.WaitForExit();
+
+            var heard = new ConcurrentDictionary<string, Beacon>();
+            var listener = new BeaconListener();
+            listener.Start(beacon => heard[beacon.Device.Address] = beacon);
+            for (int wait = 0; wait < 30 && heard.Count < 4; wait++)
+            {
+                Thread.Sleep(100);
+            }
+            listener.Stop();
+
+            Assert.IsType<iTach>(heard[ITACH_IP].Device);
+            Assert.Equal(new[] { "iTachWF2IR", "02000000A002", "710-1001-05" }, new[] { heard[ITACH_IP].Device.Model, heard[ITACH_IP].Device.MAC_Address, heard[ITACH_IP].Device.Version });
+            Assert.IsType<Flex>(heard[FLEX_IP].Device);
+            Assert.IsType<GC200>(heard[GC200_IP].Device);
+            Assert.Equal("GC-100-12", Assert.IsType<GC100>(heard[GC100_IP].Device).Model);
+
+            heard.Clear();
+            Thread.Sleep(1500);
+            Assert.Empty(heard);
+        }
+    }
+}
