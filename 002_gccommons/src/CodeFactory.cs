@@ -39,7 +39,6 @@ namespace gc_commons {
             string body;
             Code code = ReadHeader(gcString, out body);
             Dictionary<char, Tuple<int, int>> letters = new Dictionary<char, Tuple<int, int>>();
-            HashSet<Tuple<int, int>> lettered = new HashSet<Tuple<int, int>>();
             char currentCode = 'A';
             List<int> pending = new List<int>();
             foreach (Match token in Regex.Matches(body ?? "", "[A-O]|[^,A-O]+")) {
@@ -53,7 +52,7 @@ namespace gc_commons {
                 pending.Add(ReadNumber(token.Value, gcString));
                 if (pending.Count == 2) {
                     Tuple<int, int> pair = new Tuple<int, int>(pending[0], pending[1]);
-                    if (currentCode <= 'O' && lettered.Add(pair)) {
+                    if (currentCode <= 'O' && !letters.ContainsValue(pair)) {
                         letters.Add(currentCode, pair);
                         currentCode++;
                     }
