@@ -97,6 +97,24 @@ namespace Tests
             heard.Clear();
             Thread.Sleep(1500);
             Assert.Empty(heard);
+
+            // Stopped from inside its own callback, the listener ends quietly and hears no more. The
+            // test host outlives exceptions that would end a program, so a program of its own tries it.
+            var caller = Process.Start(new ProcessStartInfo("csharp", "-r:\"" + typeof(BeaconListener).Assembly.Location + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            caller.StandardInput.Write("int calls = 0; var listener = new gc_commons.Devices.BeaconListener();\n"
+                + "listener.Start(beacon => { System.Threading.Interlocked.Increment(ref calls); listener.Stop(); });\n"
+                + "System.Threading.Thread.Sleep(2500); System.Console.WriteLine(\"heard \" + calls);\n");
+            caller.StandardInput.Close();
+            string output = caller.StandardOutput.ReadToEnd() + caller.StandardError.ReadToEnd();
+            caller.WaitForExit();
+            Assert.Equal("heard 1\n", output);
+            Assert.Equal(0, caller.ExitCode);
         }
     }
 }

@@ -29,8 +29,20 @@ namespace gc_commons.Devices
 
         private void BeaconReceivedCallback(IAsyncResult result)
         {
-            // Stop sets closed before closing the socket, so the pending callback returns here
-            // instead of calling EndReceive on a disposed client.
+            // A callback that finds the listener stopped, before or after its Callback call (Stop
+            // may run inside Callback, or on another thread meanwhile), ends quietly: the closed
+            // client's ObjectDisposedException must not end the caller's program.
+            try
+            {
+                ReceiveBeacon(result);
+            }
+            catch (ObjectDisposedException) when (closed) { }
+        }
+
+        private void ReceiveBeacon(IAsyncResult result)
+        {
+            // Stop sets closed before closing the socket, so the receive it cancels returns here;
+            // one it closes while this runs ends in BeaconReceivedCallback's catch.
             if (closed)
             {
                 return;
@@ -63,7 +75,11 @@ namespace gc_commons.Devices
                 }
             }
             // Re-arms the receive after every datagram, including ignored ones; without it only
-            // one beacon would ever be seen.
+            // one beacon would ever be seen. A Callback that stopped the listener ends it here.
+            if (closed)
+            {
+                return;
+            }
             stream.BeginReceive(new AsyncCallback(BeaconReceivedCallback), stream);
         }
 
