@@ -37,6 +37,8 @@ namespace Tests
             Assert.IsType<Flex>(DeviceFactory.buildDeviceFromVersion("710-3000-20"));
             Assert.IsType<iTach>(DeviceFactory.buildDeviceFromVersion("710-1005-05"));
             Assert.IsType<GC100>(DeviceFactory.buildDeviceFromVersion("3.0-06"));
+            Assert.True(Assert.IsType<Flex>(DeviceFactory.buildDeviceFromVersion("710-2000-xx21")).IsDevBuild());
+            Assert.True(Assert.IsType<GC200>(DeviceFactory.buildDeviceFromVersion("710-4001-xx3")).IsDevBuild());
         }
 
         [Fact]

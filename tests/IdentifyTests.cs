@@ -36,7 +36,7 @@ namespace Tests
         {
             var gc100 = Assert.IsType<GC100>(DeviceFactory.buildDevice(GC100_IP));
             Assert.Equal("GC-100-12", gc100.Model);
-            Assert.EndsWith("3.0-12", gc100.Version);
+            Assert.Equal(new[] { "3.0-12", "3.0", "12" }, new[] { gc100.Version, gc100.MajorVersion, gc100.DeviceID });
             // 127.0.0.5 belongs to lo, so the MAC is lo's hardware address.
             string lo = File.ReadAllText("/sys/class/net/lo/address").Trim().Replace(":", "").ToUpperInvariant();
             Assert.Equal(lo, gc100.MAC_Address);

@@ -43,6 +43,12 @@ namespace Tests
         }
 
         [Fact]
+        public void NoLearnerFromAUnitWithoutTcp4998()
+        {
+            Assert.Null(DeviceFactory.buildGC200Device(GC200_IP).GetNewLearner());
+        }
+
+        [Fact]
         public void GCTcpCommLearnerOnTheGC100SerialConnector()
         {
             var gc100 = (GC100)DeviceFactory.buildDevice(GC100_IP);

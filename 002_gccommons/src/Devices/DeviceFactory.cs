@@ -72,7 +72,8 @@ namespace gc_commons.Devices
             Device dev;
             //Make sure we're dealing with a new style version,
             //Which will always start with the model number, then a dash
-            if (Regex.IsMatch(version, @"\d{3}-\d{4}-\d+.*"))
+            //(a dev build marks its minor version with "xx", as in 710-2000-xx21)
+            if (Regex.IsMatch(version, @"\d{3}-\d{4}-(xx)?\d+.*"))
             {
                 // The 710-4 check must come before the 2000/3000 check, since a GC200 version
                 // could also contain those digits.

@@ -54,11 +54,13 @@ namespace gc_commons.Devices
                     return MajorVersion + "-" + DeviceID;
                 }
             }
-            // A value with a dash gives "major-device", and any further parts are ignored. A value
+            // The unit's getversion reply, "version,0,3.0-12", is read from after its last comma. A
+            // value with a dash gives "major-device", and any further parts are ignored. A value
             // without a dash takes the device from its ending: "06" gives "06", anything else
             // gives "12".
             set
             {
+                value = value.Substring(value.LastIndexOf(',') + 1);
                 if (value.Contains("-"))
                 {
                     string[] versionStrings = value.Trim().Split('-');

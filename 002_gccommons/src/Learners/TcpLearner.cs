@@ -57,6 +57,8 @@ namespace gc_commons.Learners
             ConnectedTo = connectTo;
             tcpConn.Timeout = 0;
             bool isConnected = tcpConn.ConnectTcp(ConnectedTo.Address, TCP_PORT);
+            if (!isConnected)
+                return false;
             Version = tcpConn.RunCommand("getversion\r");
             Device = tcpConn.RunCommand("getdevices\r");
             return isConnected;
