@@ -5,7 +5,7 @@ library's code shows it, so the library's jobs can run on a machine without the 
 
 Each unit runs on its own loopback address (run it in a network namespace of its own):
   iTach   127.0.0.2  TCP 4998, HTTP 80 (/config.htm)
-  Flex    127.0.0.3  TCP 4998, HTTP 80
+  Flex    127.0.0.3  TCP 4998, HTTP 80 (/api/v1/version/ and /api/v1/network/ among them)
   GC200   127.0.0.4  HTTP 80 only (PUT /api/host/id wants the password "standin")
   GC-100  127.0.0.5  TCP 4998, TCP 4999 (serial connector 1 with a GC-IRL on it)
   GC-IRL  a pseudo-terminal, named on the output ("GC-IRL serial port: /dev/pts/N")
@@ -35,7 +35,8 @@ UNITS = {
               "network": {}},
     "flex": {"address": "127.0.0.3", "version": "710-2000-21", "mac": "02000000A003", "make": "StandIn",
              "model": "Flex WiFi", "host": "flex-standin", "board": 10, "pcb": "025-0034-10", "error": "ERR 001",
-             "macreply": "MAC,", "devices": "device,0,0 WIFI\rdevice,1,1 IR\rendlistdevices"},
+             "macreply": "MAC,", "devices": "device,0,0 WIFI\rdevice,1,1 IR\rendlistdevices",
+             "network": {"DHCP": True}},
     "gc200": {"address": "127.0.0.4", "version": "710-4001-03", "mac": "02000000A004", "make": "StandIn",
               "model": "GC200 IR", "host": "gc200-standin", "line": "IR", "pcb": "025-0036-01", "sn": "SI0004",
               "password": "standin", "pages": "GC200_IR_1.2,StandIn", "led": "0,1,500,500"},
@@ -178,6 +179,11 @@ def http_server(name, unit):
             log(name, "GET", self.path)
             if path == "/api/host/id" and name in ("flex", "gc200"):
                 self.reply(200, id_json(name, unit))
+            elif path == "/api/v1/version/" and name == "flex":
+                self.reply(200, {"Make": unit["make"], "Model": unit["model"], "Host": unit["host"],
+                                 "FirmwareVersion": unit["version"]})
+            elif path == "/api/v1/network/" and name == "flex":
+                self.reply(200, unit["network"])
             elif path == "/api/host/id/unit" and name == "gc200":
                 self.reply(200, {"SN": unit["sn"], "address": unit["address"]})
             elif path == "/version.csv" and unit.get("pages"):
@@ -201,6 +207,9 @@ def http_server(name, unit):
                     if values.get(key):
                         unit[field] = values[key]
                 self.reply(200, id_json(name, unit))
+            elif self.path == "/api/v1/network/" and name == "flex":
+                unit["network"] = values
+                self.reply(200, values)
             elif self.path == "/api/host/LEDs/1" and name == "gc200":
                 unit["led"] = values.get("sequence", unit["led"])
                 self.reply(200, {"sequence": unit["led"]})
@@ -217,6 +226,9 @@ def http_server(name, unit):
                 self.reply(200, {})
             elif name == "gc200" and self.path == "/api/host/storage/validate/manifest.csv":
                 self.reply(200 if unit["pages"] else 404, {})
+            elif name == "flex" and self.path == "/api/v1/network/":
+                unit["network"] = json.loads(body or "{}")
+                self.reply(200, unit["network"])
             elif name == "flex" and self.path == "/api/v1/disk/format/":
                 self.reply(200, {})
             elif name == "flex" and irport:

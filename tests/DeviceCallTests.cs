@@ -67,6 +67,31 @@ namespace Tests
         }
 
         [Fact]
+        public void FlexVersionAndNetworkModels()
+        {
+            var flex = (Flex)DeviceFactory.buildDevice(FLEX_IP);
+            try
+            {
+                flex.SetBrand("Acme", "Acme Flex", "acme-flex");
+                var version = new gc_commons.HttpModels.Flex.Version().Get<gc_commons.HttpModels.Flex.Version>(FLEX_IP);
+                Assert.Equal(new[] { "Acme", "Acme Flex", "acme-flex", "710-2000-21" }, new[] { version.Make, version.Model, version.Host, version.FirmwareVersion });
+            }
+            finally
+            {
+                flex.SetBrand("StandIn", "Flex WiFi", "flex-standin");
+            }
+
+            var sent = new gc_commons.HttpModels.Flex.Network { DHCP = false, IpAddress = "127.0.0.30", SubnetMask = "255.0.0.0", Ssid = "Home Net",
+                SecurityMode = gc_commons.HttpModels.Flex.Network.SECURITY_WPA2, SecurityKey = "secret" };
+            Assert.True(sent.Post(FLEX_IP).Success);
+            var read = sent.Get<gc_commons.HttpModels.Flex.Network>(FLEX_IP);
+            Assert.Equal(new object[] { false, "127.0.0.30", "255.0.0.0", "Home Net", 3, "secret" },
+                new object[] { read.DHCP, read.IpAddress, read.SubnetMask, read.Ssid, read.SecurityMode, read.SecurityKey });
+            Assert.True(new gc_commons.HttpModels.Flex.Network { DHCP = true }.Put(FLEX_IP).Success);
+            Assert.True(sent.Get<gc_commons.HttpModels.Flex.Network>(FLEX_IP).DHCP);
+        }
+
+        [Fact]
         public void GC200SetMacNeedsThePassword()
         {
             GC200 gc200 = DeviceFactory.buildGC200Device(GC200_IP);
