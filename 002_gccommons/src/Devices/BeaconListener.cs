@@ -42,7 +42,8 @@ namespace gc_commons.Devices
         private void ReceiveBeacon(IAsyncResult result)
         {
             // Stop sets closed before closing the socket, so the receive it cancels returns here;
-            // one it closes while this runs ends in BeaconReceivedCallback's catch.
+            // one it closes while this runs, even from inside Callback, ends in
+            // BeaconReceivedCallback's catch.
             if (closed)
             {
                 return;
@@ -75,11 +76,7 @@ namespace gc_commons.Devices
                 }
             }
             // Re-arms the receive after every datagram, including ignored ones; without it only
-            // one beacon would ever be seen. A Callback that stopped the listener ends it here.
-            if (closed)
-            {
-                return;
-            }
+            // one beacon would ever be seen.
             stream.BeginReceive(new AsyncCallback(BeaconReceivedCallback), stream);
         }
 
