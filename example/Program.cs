@@ -5,13 +5,15 @@ using System.Threading;
 using gc_commons;
 using gc_commons.Devices;
 using OEMConfigurator;
+using FlexHttp = gc_commons.HttpModels.Flex;
 
 namespace Example
 {
     /// <summary>
     /// Finds the units on the network by their beacons, identifies each one, brands each Flex
-    /// with the OEM's names, picks the OEM web pages for each Flex and GC200, and learns one IR
-    /// code from the iTach.
+    /// with the OEM's names and reads back its names and network settings through the Flex's HTTP
+    /// models, picks the OEM web pages for each Flex and GC200, and learns one IR code from the
+    /// iTach.
     /// </summary>
     class Program
     {
@@ -35,8 +37,9 @@ namespace Example
                 {
                     string model = flex.IsWifi() ? oem.FlexWifiModel : flex.IsPOE() ? oem.FlexIPPOEModel : oem.FlexIPModel;
                     flex.SetBrand(oem.Make, model, oem.Host);
-                    Device branded = DeviceFactory.buildDevice(flex.Address);
-                    Console.WriteLine("  branded: {0} {1}", branded.Make, branded.Model);
+                    var version = new FlexHttp.Version().Get<FlexHttp.Version>(flex.Address);
+                    Console.WriteLine("  branded: {0} {1}, host {2}, firmware {3}", version.Make, version.Model, version.Host, version.FirmwareVersion);
+                    Console.WriteLine("  network: DHCP {0}", new FlexHttp.Network().Get<FlexHttp.Network>(flex.Address).DHCP);
                     PrintPages(oem.GetFlexWebFiles(flex.IsWifi()));
                 }
                 else if (unit is GC200 gc200)
