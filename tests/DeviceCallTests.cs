@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using gc_commons;
 using gc_commons.Devices;
@@ -142,6 +143,22 @@ namespace Tests
             Assert.Equal(2, (int)sent["repeat"]);
             Assert.Equal("343,171,21,64", (string)sent["preamble"]);
             Assert.Equal("21,21,21,1500", (string)sent["irCode"]);
+
+            // A unit that drops the connection without answering gives a failed Response.
+            var dropping = new TcpListener(IPAddress.Loopback, 0);
+            dropping.Start();
+            var drop = new Thread(() =>
+            {
+                using (TcpClient client = dropping.AcceptTcpClient())
+                {
+                    client.GetStream().Read(new byte[4096], 0, 4096);
+                    Thread.Sleep(200);
+                }
+            });
+            drop.Start();
+            Assert.False(code.toHttpModel().Post("127.0.0.1:" + ((IPEndPoint)dropping.LocalEndpoint).Port).Success);
+            drop.Join();
+            dropping.Stop();
         }
 
         [Fact]
@@ -156,9 +173,10 @@ namespace Tests
             Assert.Contains("LOCK=on\nMAC=02000000A002\nMASK=255.0.0.0\n", settings);
             Assert.Contains("SSID=Home Net\nSecurity=2\n", settings);
 
-            config = new iTachNetworkConfig { DHCP = true, SSID = "", SecurityMethod = 0 };
+            config = new iTachNetworkConfig { DHCP = true, SSID = "", SecurityMethod = 0, Passphrase = "a&b=c+d" };
             iTachNetworkConfigurator.Configure(ITACH_IP, "02000000A002", config);
             settings = new WebClient().DownloadString("http://" + ITACH_IP + "/config.htm");
+            Assert.Contains("PASSPHRASE=a&b=c+d\n", settings);
             Assert.Contains("DHCP=on\nIP=\n", settings);
             Assert.Contains("LOCK=off\n", settings);
             Assert.Contains("Security=0\n", settings);

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using gc_commons.Devices;
 using Xunit;
 
@@ -61,6 +63,10 @@ namespace Tests
             gc200.Version = "710-4001-3";
             Assert.False(gc200.NeedsUpgrade());
             Assert.Throws<FormatException>(() => new iTach { Version = "iTach" });
+
+            // A six-port GC-100's dashless getversion reply, carriage return and all.
+            var sixPort = new GC100 { Version = "version,0,3.0.06\r" };
+            Assert.Equal(new[] { "3.0.06", "06" }, new[] { sixPort.MajorVersion, sixPort.DeviceID });
         }
 
         [Fact]
@@ -118,6 +124,20 @@ namespace Tests
             gc200.WebpageVersion = "GC200_IR_1.2";
             Assert.Equal(1.2m, gc200.DecimalWebpageVersion());
             Assert.True(gc200.WebNeedsUpgrade());
+            gc200.WebpageVersion = "GC200_IR_1.3";
+            Assert.False(gc200.WebNeedsUpgrade());
+            gc200.WebpageVersion = "GC200_IR_2.5";
+            Assert.True(gc200.WebNeedsUpgrade());
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(2.5m, gc200.DecimalWebpageVersion());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             foreach (string malformed in new[] { "", "GC200_IR", "GC200_IR_x" })
             {
                 gc200.WebpageVersion = malformed;

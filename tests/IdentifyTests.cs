@@ -62,6 +62,17 @@ namespace Tests
             conn.Timeout = 500;
             Assert.Throws<TimeoutException>(() => conn.RunCommand("getversion\r", "never sent"));
             conn.DisconnectTcp();
+
+            // A unit that closes the session leaves the read loop idle. A program of its own measures
+            // its CPU time for a second, free of the other tests' work.
+            string[] closed = RunProgram("var unit = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); unit.Start();\n"
+                + "bool connected = new gc_commons.GCConnect().ConnectTcp(\"127.0.0.1\", ((System.Net.IPEndPoint)unit.LocalEndpoint).Port);\n"
+                + "unit.AcceptTcpClient().Close(); System.Threading.Thread.Sleep(300);\n"
+                + "var self = System.Diagnostics.Process.GetCurrentProcess(); var before = self.TotalProcessorTime;\n"
+                + "System.Threading.Thread.Sleep(1000); self.Refresh();\n"
+                + "System.Console.WriteLine(connected + \" \" + (int)(self.TotalProcessorTime - before).TotalMilliseconds);\n").Split(' ');
+            Assert.Equal("True", closed[0]);
+            Assert.InRange(int.Parse(closed[1]), 0, 300);
         }
 
         [Fact]
@@ -100,6 +111,17 @@ namespace Tests
 
             // Stopped from inside its own callback, the listener ends quietly and hears no more. The
             // test host outlives exceptions that would end a program, so a program of its own tries it.
+            Assert.Equal("heard 1\n", RunProgram("int calls = 0; var listener = new gc_commons.Devices.BeaconListener();\n"
+                + "listener.Start(beacon => { System.Threading.Interlocked.Increment(ref calls); listener.Stop(); });\n"
+                + "System.Threading.Thread.Sleep(2500); System.Console.WriteLine(\"heard \" + calls);\n"));
+        }
+
+        /// <summary>
+        /// Runs a short program through Mono's csharp with gc-commons.dll, checks that it exits
+        /// cleanly and returns what it printed.
+        /// </summary>
+        private static string RunProgram(string program)
+        {
             var caller = Process.Start(new ProcessStartInfo("csharp", "-r:\"" + typeof(BeaconListener).Assembly.Location + "\"")
             {
                 UseShellExecute = false,
@@ -107,14 +129,12 @@ namespace Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             });
-            caller.StandardInput.Write("int calls = 0; var listener = new gc_commons.Devices.BeaconListener();\n"
-                + "listener.Start(beacon => { System.Threading.Interlocked.Increment(ref calls); listener.Stop(); });\n"
-                + "System.Threading.Thread.Sleep(2500); System.Console.WriteLine(\"heard \" + calls);\n");
+            caller.StandardInput.Write(program);
             caller.StandardInput.Close();
             string output = caller.StandardOutput.ReadToEnd() + caller.StandardError.ReadToEnd();
             caller.WaitForExit();
-            Assert.Equal("heard 1\n", output);
             Assert.Equal(0, caller.ExitCode);
+            return output;
         }
     }
 }

@@ -60,7 +60,9 @@ namespace gc_commons {
             }
             var success = result.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(timeoutMillis));
             if (!success) {
-                // A timeout throws, while a refused or failed connect returns false.
+                // A timeout closes the pending connect and throws, while a refused or failed
+                // connect returns false.
+                tcpConn.Close();
                 throw new TimeoutException();
             }
             try {
@@ -80,9 +82,9 @@ namespace gc_commons {
         private void DoRead(IAsyncResult ar) {
             try {
                 int BytesRead = MyStream.EndRead(ar);
-                // A zero-byte read re-arms the read loop instead of stopping it.
+                // A zero-byte read means the controller closed the connection, which ends the read
+                // loop.
                 if (BytesRead < 1) {
-                    MyStream.BeginRead(readBuffer, 0, readBuffer.Length, DoRead, null);
                     return;
                 }
                 // Bytes above 127 become '?'. A reply may arrive split across several callbacks.

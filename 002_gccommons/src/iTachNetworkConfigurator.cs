@@ -71,9 +71,7 @@ namespace gc_commons {
             AddAttribute(builder, "MASK", config.SubnetMask);
             //Wired/Wireless selector.
             AddAttribute(builder, "NetType", "0"); //Write as wired.
-            // Only spaces are form-encoded, as '+'. Other characters in every value are written as
-            // they are. A null SSID throws.
-            AddAttribute(builder, "SSID", config.SSID.Replace(" ", "+"));
+            AddAttribute(builder, "SSID", config.SSID);
             int mode = config.SecurityMethod;
             // Values above 0 are shifted up by one, so 1, 2, 3 become 2, 3, 4, and 0 stays 0.
             if(mode > 0) {
@@ -92,8 +90,12 @@ namespace gc_commons {
             return GCConnect.StrToByteArray(builder.ToString());
         }
 
+        /// <summary>
+        /// The value is form-encoded: a space becomes '+', and '&amp;', '=', '+' and the like
+        /// become %XX escapes. A null value is written empty.
+        /// </summary>
         private static void AddAttribute(StringBuilder builder, string key, string attribute) {
-            builder.Append(key + "=" + attribute + "&");
+            builder.Append(key + "=" + WebUtility.UrlEncode(attribute) + "&");
         }
     }
 

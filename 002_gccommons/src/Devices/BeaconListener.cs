@@ -100,20 +100,25 @@ namespace gc_commons.Devices
                     }
                 }
             }
+            UdpClient bound = null;
             try
             {
                 // Binding the fixed beacon port fails if another program already holds it, which
                 // is reported as BeaconPortBusyException.
-                client = new UdpClient(9131, AddressFamily.InterNetwork);
+                client = bound = new UdpClient(9131, AddressFamily.InterNetwork);
                 foreach (var ip in ipAddresses)
                 {
                     client.JoinMulticastGroup(IPAddress.Parse("239.255.250.250"), ip);
                 }
-                client.BeginReceive(new AsyncCallback(BeaconReceivedCallback), client);
+                // Cleared before the receive starts, so a beacon that arrives at once is not taken
+                // for one after Stop.
                 closed = false;
+                client.BeginReceive(new AsyncCallback(BeaconReceivedCallback), client);
             }
             catch (Exception)
             {
+                // A client that bound before the failure is closed, so the port stays free.
+                bound?.Close();
                 throw new BeaconPortBusyException();
             }
             udpBeaconBuffer = new byte[1024];

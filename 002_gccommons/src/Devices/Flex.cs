@@ -105,22 +105,25 @@ namespace gc_commons.Devices
       GCConnect Conn = new GCConnect();
 
       Conn.ConnectTcp(Address, 4998);
+      try
+      {
+        Id info = new Id().Get<Id>(Address);
 
-      Id info = new Id().Get<Id>(Address);
+        Make = info.Make;
+        Model = info.Model;
+        // Only the third dash-separated part is read by CanUpgrade, so the first two parts are
+        // filler.
+        PCB = "xxx-xxxx-" + info.BoardVersion;
 
-      Make = info.Make;
-      Model = info.Model;
-      // Only the third dash-separated part is read by CanUpgrade, so the first two parts are
-      // filler.
-      PCB = "xxx-xxxx-" + info.BoardVersion;
+        Version = info.FirmwareVersion;
 
-      Version = info.FirmwareVersion;
-
-      // Drops the first four characters of the reply. A reply shorter than that throws, and the
-      // connection is then left open.
-      MAC_Address = Conn.RunCommand("getmac\r", "MAC").Substring(4).Trim();
-
-      Conn.DisconnectTcp();
+        // Drops the first four characters of the reply. A reply shorter than that throws.
+        MAC_Address = Conn.RunCommand("getmac\r", "MAC").Substring(4).Trim();
+      }
+      finally
+      {
+        Conn.DisconnectTcp();
+      }
     }
 
     public override bool IsIRDevice()

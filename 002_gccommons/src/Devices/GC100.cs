@@ -54,16 +54,16 @@ namespace gc_commons.Devices
                     return MajorVersion + "-" + DeviceID;
                 }
             }
-            // The unit's getversion reply, "version,0,3.0-12", is read from after its last comma. A
-            // value with a dash gives "major-device", and any further parts are ignored. A value
-            // without a dash takes the device from its ending: "06" gives "06", anything else
-            // gives "12".
+            // The unit's getversion reply, "version,0,3.0-12\r", is read from after its last comma
+            // and trimmed. A value with a dash gives "major-device", and any further parts are
+            // ignored. A value without a dash takes the device from its ending: "06" gives "06",
+            // anything else gives "12".
             set
             {
-                value = value.Substring(value.LastIndexOf(',') + 1);
+                value = value.Substring(value.LastIndexOf(',') + 1).Trim();
                 if (value.Contains("-"))
                 {
-                    string[] versionStrings = value.Trim().Split('-');
+                    string[] versionStrings = value.Split('-');
                     MajorVersion = versionStrings[0];
                     DeviceID = versionStrings[1];
                 }
@@ -86,30 +86,36 @@ namespace gc_commons.Devices
         {
             var connector = new GCConnect();
             connector.ConnectTcp(Address, 4998);
-            Version = connector.RunCommandAnyResponse("getversion\r");
-            // defaultModel knows only "06" and "12". Any other DeviceID throws
-            // KeyNotFoundException.
-            Model = defaultModel[DeviceID];
-
-            // Address must be a literal IP address, because IPAddress.Parse throws on host names.
-            // Only the first four bytes are packed into the int passed to SendARP.
-            byte[] ipv4bytes = IPAddress.Parse(Address).GetAddressBytes();
-            byte[] macAddrBytes = new byte[6];
-
-            uint macAddrLen = (uint)macAddrBytes.Length;
-            if (SendARP(BitConverter.ToInt32(ipv4bytes, 0), 0, macAddrBytes, ref macAddrLen) != 0)
-                throw new InvalidOperationException("SendARP failed.");
-
-            string macAddr = "";
-            // Uses the length SendARP returned, which may be shorter than 6. Bytes 00 1A give
-            // "001A", with no separators.
-            for (int i = 0; i < macAddrLen; i++)
+            try
             {
-                macAddr += macAddrBytes[i].ToString("x2");
-            }
+                Version = connector.RunCommandAnyResponse("getversion\r");
+                // defaultModel knows only "06" and "12". Any other DeviceID throws
+                // KeyNotFoundException.
+                Model = defaultModel[DeviceID];
 
-            MAC_Address = macAddr.ToUpperInvariant();
-            connector.DisconnectTcp();
+                // Address must be a literal IP address, because IPAddress.Parse throws on host names.
+                // Only the first four bytes are packed into the int passed to SendARP.
+                byte[] ipv4bytes = IPAddress.Parse(Address).GetAddressBytes();
+                byte[] macAddrBytes = new byte[6];
+
+                uint macAddrLen = (uint)macAddrBytes.Length;
+                if (SendARP(BitConverter.ToInt32(ipv4bytes, 0), 0, macAddrBytes, ref macAddrLen) != 0)
+                    throw new InvalidOperationException("SendARP failed.");
+
+                string macAddr = "";
+                // Uses the length SendARP returned, which may be shorter than 6. Bytes 00 1A give
+                // "001A", with no separators.
+                for (int i = 0; i < macAddrLen; i++)
+                {
+                    macAddr += macAddrBytes[i].ToString("x2");
+                }
+
+                MAC_Address = macAddr.ToUpperInvariant();
+            }
+            finally
+            {
+                connector.DisconnectTcp();
+            }
         }
 
         public override bool IsIRDevice()

@@ -3,6 +3,7 @@ using gc_commons.HttpModels.GC200;
 using gc_commons.Learners;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -149,9 +150,12 @@ namespace gc_commons.Devices
 
             try
             {
-                var webResponse = (HttpWebResponse)request.GetResponse();
-                var versionString = new System.IO.StreamReader(webResponse.GetResponseStream()).ReadToEnd();
-                webResponse.Close();
+                string versionString;
+                using (var webResponse = (HttpWebResponse)request.GetResponse())
+                using (var reader = new System.IO.StreamReader(webResponse.GetResponseStream()))
+                {
+                    versionString = reader.ReadToEnd();
+                }
 
                 var versionStrings = versionString.Split(',');
                 // Only the text before the first comma is kept.
@@ -214,7 +218,8 @@ namespace gc_commons.Devices
 
         /// <summary>
         /// Parses the third underscore-separated piece, so "a_b_2" gives 2. Empty text, fewer than
-        /// three pieces, or text that does not parse all give 0. TryParse uses the current culture.
+        /// three pieces, or text that does not parse all give 0. The dot is the decimal point in
+        /// every culture.
         /// </summary>
         public decimal DecimalWebpageVersion()
         {
@@ -228,7 +233,7 @@ namespace gc_commons.Devices
                 return 0;
             }
             decimal version;
-            if (decimal.TryParse(pieces[2], out version))
+            if (decimal.TryParse(pieces[2], NumberStyles.Number, CultureInfo.InvariantCulture, out version))
             {
                 return version;
             }
@@ -238,9 +243,9 @@ namespace gc_commons.Devices
         public bool WebpagesAreDev()
         {
             decimal pcbVersion = DecimalWebpageVersion();
-            // Any non-zero fractional part, such as 2.5, marks the pages as dev. 0 means unknown
-            // and is never dev.
-            return pcbVersion != 0 && (pcbVersion % 1) != 0;
+            // Any non-zero fractional part, such as 2.5, marks the pages as dev, except the current
+            // release's own. 0 means unknown and is never dev.
+            return pcbVersion != 0 && (pcbVersion % 1) != 0 && pcbVersion != CURRENT_WEBPAGE_VERSION;
         }
 
         public bool WebpagesAreCurrent()

@@ -88,13 +88,19 @@ namespace gc_commons.Devices
         {
             var connector = new GCConnect();
             connector.ConnectTcp(Address, 4998);
-            Version = connector.RunCommandAnyResponse("getversion\r");
-            // Drops the first 11 characters of the reply. A reply shorter than that throws
-            // ArgumentOutOfRangeException.
-            MAC_Address = connector.RunCommand("getmac\r", "MACaddress").Substring(11).Trim();
-            // A DeviceID missing from defaultModel throws KeyNotFoundException.
-            Model = defaultModel[DeviceID];
-            connector.DisconnectTcp();
+            try
+            {
+                Version = connector.RunCommandAnyResponse("getversion\r");
+                // Drops the first 11 characters of the reply. A reply shorter than that throws
+                // ArgumentOutOfRangeException.
+                MAC_Address = connector.RunCommand("getmac\r", "MACaddress").Substring(11).Trim();
+                // A DeviceID missing from defaultModel throws KeyNotFoundException.
+                Model = defaultModel[DeviceID];
+            }
+            finally
+            {
+                connector.DisconnectTcp();
+            }
         }
 
         public override bool IsSerialDevice()

@@ -50,7 +50,16 @@ namespace gc_commons.HttpModels
             }
             catch (WebException e)
             {
-                return new Response((HttpWebResponse)e.Response);
+                // A timeout or a dropped connection brings no response: a Response without a
+                // status tells of the failure.
+                if (e.Response == null)
+                {
+                    return new Response { StatusDescription = e.Message };
+                }
+                using (var response = (HttpWebResponse)e.Response)
+                {
+                    return new Response(response);
+                }
             }
         }
     }

@@ -57,7 +57,8 @@ namespace gc_commons.Learners
                 // Keeps the text between "version,0," and the first carriage return after it.
                 this.Version = trimResponseBetween(this.tcpConn.RunCommand("getversion\r", "version"), "version,0,", "\r");
                 // The port must be in serial mode before the serial connection is opened below.
-                this.toSerial();
+                if (!this.toSerial())
+                    return false;
 
                 System.Threading.Thread.Sleep(500);
 
@@ -91,6 +92,7 @@ namespace gc_commons.Learners
         public override bool Disconnect()
         {
             this.tcpSerialConn.DisconnectTcp();
+            this.tcpConn.DisconnectTcp();
             this.ConnectedTo = null;
             return true;
         }

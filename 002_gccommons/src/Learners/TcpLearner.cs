@@ -31,11 +31,12 @@ namespace gc_commons.Learners
 
         protected static bool PingDevice(Device toPing)
         {
-            Ping ping;
             try
             {
-                ping = new Ping();
-                return (ping.Send(toPing.Address, 5000).Status == IPStatus.Success);
+                using (Ping ping = new Ping())
+                {
+                    return (ping.Send(toPing.Address, 5000).Status == IPStatus.Success);
+                }
             }
             catch (PingException)
             {
