@@ -127,8 +127,8 @@ namespace Tests
 
             gc200.Reboot();
             ((Flex)DeviceFactory.buildDevice(FLEX_IP)).Format();
-            Assert.Contains("gc200 POST /api/host/reset/ {}", units.Log);
-            Assert.Contains("flex POST /api/v1/disk/format/ {}", units.Log);
+            Assert.Contains("gc200 POST /api/host/reset/ {}", units.LogWith("gc200 POST /api/host/reset/ {}"));
+            Assert.Contains("flex POST /api/v1/disk/format/ {}", units.LogWith("flex POST /api/v1/disk/format/ {}"));
         }
 
         [Fact]
@@ -166,8 +166,9 @@ namespace Tests
         {
             var config = new iTachNetworkConfig { locked = true, IPAddress = "127.0.0.20", SubnetMask = "255.0.0.0", SSID = "Home Net", SecurityMethod = 1, Passphrase = "secret" };
             iTachNetworkConfigurator.Configure(ITACH_IP, "02000000A002", config);
-            Assert.Contains("itach POST /config.htm LOCK=on&MAC=02000000A002&IP=127.0.0.20&MASK=255.0.0.0&NetType=0&SSID=Home+Net&Security=2"
-                + "&WEPAUTH=0&WEPINDEX=0&Key1=&Key2=&Key3=&Key4=&PASSPHRASE=secret&clksubmit=Save", units.Log);
+            string posted = "itach POST /config.htm LOCK=on&MAC=02000000A002&IP=127.0.0.20&MASK=255.0.0.0&NetType=0&SSID=Home+Net&Security=2"
+                + "&WEPAUTH=0&WEPINDEX=0&Key1=&Key2=&Key3=&Key4=&PASSPHRASE=secret&clksubmit=Save";
+            Assert.Contains(posted, units.LogWith(posted));
             string settings = new WebClient().DownloadString("http://" + ITACH_IP + "/config.htm");
             Assert.Contains("DHCP=off\nIP=127.0.0.20\nKey1=\n", settings);
             Assert.Contains("LOCK=on\nMAC=02000000A002\nMASK=255.0.0.0\n", settings);

@@ -25,6 +25,10 @@ namespace Tests
 
         public StandInUnits()
         {
+            // Each learner polls on a pool thread, and TcpLearner's and GCTcpCommLearner's go on
+            // polling after StopLearn. On a two-core machine the pool then starves, socket reads
+            // come late and two learned codes arrive as one; more workers keep the reads on time.
+            ThreadPool.SetMinThreads(16, 16);
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "stubs", "gc_units.py")))
             {
@@ -62,6 +66,19 @@ namespace Tests
         public string[] Log
         {
             get { lock (log) return log.ToArray(); }
+        }
+
+        /// <summary>
+        /// Every line logged so far, once the given one is among them or two seconds have passed:
+        /// a line reaches the log a little after the unit has answered.
+        /// </summary>
+        public string[] LogWith(string line)
+        {
+            for (int waited = 0; waited < 2000 && !Log.Contains(line); waited += 50)
+            {
+                Thread.Sleep(50);
+            }
+            return Log;
         }
 
         public void Dispose()
