@@ -32,25 +32,23 @@ namespace gc_commons {
             request.Referer = string.Format("http://{0}/config.htm", CurrentIPAddress);
             //Just use a string builder to build the on form parameters
             var bFormBody = buildFormBody(config, MACAddress);
-            //It's a post method, so use get request stream
-            Stream requestStream = request.GetRequestStream();
-            //Write the form body to the request stream as we do a post
-            foreach (byte b in bFormBody) {
-                // Writes the body one byte at a time to the request stream.
-                requestStream.WriteByte(b);
+            //It's a post method, so use get request stream; it is closed even when a write fails
+            using (Stream requestStream = request.GetRequestStream()) {
+                //Write the form body to the request stream as we do a post
+                foreach (byte b in bFormBody) {
+                    // Writes the body one byte at a time to the request stream.
+                    requestStream.WriteByte(b);
+                }
             }
-            //Close the request stream
-            requestStream.Close();
             //We should get a successful web response, hopefully the same HTML as a browser gets.
-            HttpWebResponse response = (HttpWebResponse) request.GetResponse();
-            //Get the response
-            var streamReader = new StreamReader(response.GetResponseStream());
-            //Walk the response. 
-            streamReader.ReadToEnd();
-            // The response body is read fully and discarded. Only the lack of an exception signals
-            // success.
-            response.Close();
-            streamReader.Close();
+            //The response and its reader are closed even when the read fails.
+            using (HttpWebResponse response = (HttpWebResponse) request.GetResponse())
+            using (var streamReader = new StreamReader(response.GetResponseStream())) {
+                //Walk the response. 
+                streamReader.ReadToEnd();
+                // The response body is read fully and discarded. Only the lack of an exception signals
+                // success.
+            }
         }
 
         /// <summary>
