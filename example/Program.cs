@@ -12,8 +12,9 @@ namespace Example
     /// <summary>
     /// Finds the units on the network by their beacons, identifies each one, brands each Flex
     /// with the OEM's names and reads back its names and network settings through the Flex's HTTP
-    /// models, picks the OEM web pages for each Flex and GC200, and learns one IR code from the
-    /// iTach.
+    /// models, picks the OEM web pages for each Flex and GC200, learns one IR code from the iTach
+    /// and sends it on the Flex, learns one through the GC-100's serial connector, and sets up the
+    /// iTach's network.
     /// </summary>
     class Program
     {
@@ -27,6 +28,8 @@ namespace Example
 
             OEMConfig oem = OEMConfig.fetch();
             iTach itach = null;
+            Flex flexUnit = null;
+            GC100 gc100Unit = null;
             foreach (Device beacon in heard.Values.OrderBy(device => device.Address))
             {
                 Console.WriteLine("{0} at {1}: {2}, version {3}, MAC {4}, needs upgrade: {5}",
@@ -41,6 +44,7 @@ namespace Example
                     Console.WriteLine("  branded: {0} {1}, host {2}, firmware {3}", version.Make, version.Model, version.Host, version.FirmwareVersion);
                     Console.WriteLine("  network: DHCP {0}", new FlexHttp.Network().Get<FlexHttp.Network>(flex.Address).DHCP);
                     PrintPages(oem.GetFlexWebFiles(flex.IsWifi()));
+                    flexUnit = flex;
                 }
                 else if (unit is GC200 gc200)
                 {
@@ -51,19 +55,39 @@ namespace Example
                 {
                     itach = (iTach)unit;
                 }
+                else if (unit is GC100 gc100)
+                {
+                    gc100Unit = gc100;
+                }
             }
 
-            var learned = new BlockingCollection<string>();
-            var learner = itach.GetNewLearner();
-            learner.StartLearn(text => learned.Add(text));
             Console.WriteLine("Learning from the iTach at {0}...", itach.Address);
-            Code code = CodeFormatter.CodeFromLearnedCommand(learned.Take());
-            learner.StopLearn();
-            learner.Disconnect();
+            Code code = Learn(itach.GetNewLearner());
             Console.WriteLine("  GC:            {0}", code.ToStringGC());
             Console.WriteLine("  GC compressed: {0}", code.ToStringGCCompressed());
             Console.WriteLine("  hex:           {0}", code.ToStringHex());
             Console.WriteLine("  JSON:          {0}", code.ToStringJson());
+            Console.WriteLine("  sent on the Flex at {0}: {1}", flexUnit.Address, code.toHttpModel().Post(flexUnit.Address).Success);
+
+            Console.WriteLine("Learning through serial connector 1 of the GC-100 at {0}...", gc100Unit.Address);
+            Console.WriteLine("  GC:            {0}", Learn(gc100Unit.GetNewLearner()).ToStringGC());
+
+            var network = new iTachNetworkConfig { DHCP = true, SSID = "Home Net", SecurityMethod = 1, Passphrase = "a&b=c+d" };
+            iTachNetworkConfigurator.Configure(itach.Address, itach.MAC_Address, network);
+            Console.WriteLine("Set up the iTach's network: DHCP, SSID {0}, WPA passphrase {1}", network.SSID, network.Passphrase);
+        }
+
+        /// <summary>
+        /// Learns the first code the learner hears, then stops and disconnects it.
+        /// </summary>
+        static Code Learn(gc_commons.Learners.Learner learner)
+        {
+            var learned = new BlockingCollection<string>();
+            learner.StartLearn(text => learned.Add(text));
+            Code code = CodeFormatter.CodeFromLearnedCommand(learned.Take());
+            learner.StopLearn();
+            learner.Disconnect();
+            return code;
         }
 
         static void PrintPages(WebFile[] pages)
