@@ -70,9 +70,9 @@ namespace gc_commons {
             code.frequency = this.frequency;
             code.repeat = this.repeat;
             StringBuilder builder = new StringBuilder("");
-            int body = 0;
+            int count = 0;
             foreach (Tuple<int, int> p in this.body) {
-                if (body == this.preambleLength) {
+                if (count == this.preambleLength) {
                     code.preamble = builder.ToString();
                     if (!String.IsNullOrWhiteSpace(code.preamble)) {
                         // Drops the leading comma left by the append pattern.
@@ -81,7 +81,7 @@ namespace gc_commons {
                     builder = new StringBuilder("");
                 }
                 builder.Append(",").Append(p.Item1).Append(",").Append(p.Item2);
-                body = body + 2;
+                count = count + 2;
             }
             // The body must hold at least one pair, or Substring(1) on an empty string throws.
             code.irCode = builder.ToString().Substring(1);
@@ -175,22 +175,22 @@ namespace gc_commons {
             StringBuilder builder = new StringBuilder(GCPreambleString());
             Dictionary<String, char> dictionary = new Dictionary<string, char>();
             char currentCode = 'A';
-            bool first = false;
+            bool afterLetter = false;
             foreach (Tuple<int, int> pair in body) {
                 string code = String.Format("{0},{1}", pair.Item1, pair.Item2);
                 if (dictionary.ContainsKey(code)) {
                     builder.Append(dictionary[code]);
-                    first = true;
+                    afterLetter = true;
                 } else {
                     if (currentCode <= 'O') {
                         dictionary.Add(code, currentCode);
                         currentCode++;
                     }
-                    if (!first) {
+                    if (!afterLetter) {
                         builder.Append(",");
                     }
                     builder.Append(code);
-                    first = false;
+                    afterLetter = false;
                 }
             }
             return builder.ToString();
@@ -220,12 +220,12 @@ namespace gc_commons {
             // 100 divide by zero.
             int freq = 41450/(frequency/100);
             builder.Append(freq.ToString("X04"));
-            int afset = preambleLength/2;
+            int offset = preambleLength/2;
             builder.Append(" ");
-            builder.Append(afset.ToString("X04"));
+            builder.Append(offset.ToString("X04"));
             builder.Append(" ");
             // This counts pairs after the preamble, following the preamble pair count.
-            builder.Append((body.Count - (afset)).ToString("X04"));
+            builder.Append((body.Count - offset).ToString("X04"));
             foreach (Tuple<int, int> pair in body) {
                 builder.Append(" ");
                 builder.Append(pair.Item1.ToString("X04"));

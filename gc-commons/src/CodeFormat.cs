@@ -162,11 +162,11 @@ namespace gc_commons {
         string GetTextSegment(Tuple<int, int> segment) {
             // Offsets are applied to the trimmed text. An end past its length is clamped to the
             // end.
-            string s2 = ToString();
-            if (s2.Length < segment.Item2) {
-                return ToString().Substring(segment.Item1, s2.Length - segment.Item1).Trim();
+            string text = ToString();
+            if (text.Length < segment.Item2) {
+                return text.Substring(segment.Item1, text.Length - segment.Item1).Trim();
             } else {
-                return ToString().Substring(segment.Item1, segment.Item2 - segment.Item1).Trim();
+                return text.Substring(segment.Item1, segment.Item2 - segment.Item1).Trim();
             }
         }
 

@@ -53,7 +53,7 @@ namespace gc_commons {
                 gapThreshold = 10;
             // This is a pair index, not a number count. For example, preambleLength 4 gives index
             // 2.
-            int afset = AdjustedOffset(irCode);
+            int offset = AdjustedOffset(irCode);
             // The zero-width space leads the text, and GetFirstLine starts at index 1 to skip it.
             analyzed.Append("\u200B");
             analyzed.Append(irCode.GCPreambleString());
@@ -65,17 +65,17 @@ namespace gc_commons {
             // Build loop as ranges delimited by possible gaps
             for (int x = 0; x < irCode.body.Count; x++) {
                 // Check for preamble end
-                if (afset == x) {
+                if (offset == x) {
                     analyzed.MarkPreambleEnd();
                     // A zero-length preamble gets no line of its own, but HasPreamble is still
                     // set.
-                    if (afset > 0) {
+                    if (offset > 0) {
                         analyzed.EndLine(false);
                         lineCount++;
                     }
                 }
                 // Next, Check for a pulse pair with a gap longer than nominal bit run period
-                if (x > afset && irCode.body[x].Item2 >= gapThreshold) {
+                if (x > offset && irCode.body[x].Item2 >= gapThreshold) {
                     // Found a gap pulse
                     analyzed.AppendGapPulse(irCode.body[x]);
                     // From line 50 on, further gap pulses stay on the last line instead of

@@ -253,15 +253,15 @@ namespace gc_commons {
         /// is sized by token count, so each empty token from a double space leaves a zero byte.
         /// </summary>
         public static byte[] HexStringToByteArray(string str) {
-            string[] bytez = str.Split(new[] { ' ' });
-            byte[] b = new byte[bytez.Length];
-            for (int i = 0; i < bytez.Length; i++) {
-                if (bytez[i] == "") {
+            string[] tokens = str.Split(new[] { ' ' });
+            byte[] bytes = new byte[tokens.Length];
+            for (int i = 0; i < tokens.Length; i++) {
+                if (tokens[i] == "") {
                     continue;
                 }
-                b[i] = Convert.ToByte(bytez[i], 16);
+                bytes[i] = Convert.ToByte(tokens[i], 16);
             }
-            return b;
+            return bytes;
         }
     }
 }

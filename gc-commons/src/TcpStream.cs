@@ -8,7 +8,7 @@ namespace gc_commons {
     /// </summary>
     class TcpStream {
         private TcpClient tcpConn;
-        private NetworkStream MyStream;
+        private NetworkStream stream;
         private const int DEFAULTCONNECTTIMEOUT = 5000;
         private byte[] readBuffer = new byte[255];
 
@@ -36,9 +36,9 @@ namespace gc_commons {
         public bool Connect(string ipAddress, int port) {
             // No timeout is applied here; this blocks until the connect succeeds or fails.
             tcpConn = new TcpClient(ipAddress, port);
-            MyStream = tcpConn.GetStream();
+            stream = tcpConn.GetStream();
             // Starts the read loop that fills OutputBuffer.
-            MyStream.BeginRead(readBuffer, 0, readBuffer.Length, DoRead, null);
+            stream.BeginRead(readBuffer, 0, readBuffer.Length, DoRead, null);
             return true;
         }
 
@@ -67,8 +67,8 @@ namespace gc_commons {
             }
             try {
                 tcpConn.EndConnect(result);
-                MyStream = tcpConn.GetStream();
-                MyStream.BeginRead(readBuffer, 0, readBuffer.Length, DoRead, null);
+                stream = tcpConn.GetStream();
+                stream.BeginRead(readBuffer, 0, readBuffer.Length, DoRead, null);
                 return true;
             } catch (SocketException) {
                 return false;
@@ -81,17 +81,17 @@ namespace gc_commons {
         /// <param name="ar"></param>
         private void DoRead(IAsyncResult ar) {
             try {
-                int BytesRead = MyStream.EndRead(ar);
+                int bytesRead = stream.EndRead(ar);
                 // A zero-byte read means the controller closed the connection, which ends the read
                 // loop.
-                if (BytesRead < 1) {
+                if (bytesRead < 1) {
                     return;
                 }
                 // Bytes above 127 become '?'. A reply may arrive split across several callbacks.
-                string myCompleteMessage = Encoding.ASCII.GetString(readBuffer, 0, BytesRead);
+                string myCompleteMessage = Encoding.ASCII.GetString(readBuffer, 0, bytesRead);
                 // Written on the callback thread, while other threads read and clear it.
                 OutputBuffer = OutputBuffer + myCompleteMessage;
-                MyStream.BeginRead(readBuffer, 0, readBuffer.Length, DoRead, null);
+                stream.BeginRead(readBuffer, 0, readBuffer.Length, DoRead, null);
             } catch (Exception) {
                 //Connection dropped, just eat it.
             }

@@ -50,14 +50,14 @@ namespace gc_commons.Devices
             }
             // The UdpClient that started the receive is passed as the async state, so this works
             // for whichever client is current.
-            UdpClient stream = result.AsyncState as UdpClient;
+            UdpClient udpClient = result.AsyncState as UdpClient;
             if (result != null)
             {
 
                 // Placeholder only; EndReceive overwrites it with the sender, whose address
                 // becomes the device address.
                 IPEndPoint endpoint = new IPEndPoint(0, 0);
-                udpBeaconBuffer = stream.EndReceive(result, ref endpoint);
+                udpBeaconBuffer = udpClient.EndReceive(result, ref endpoint);
                 if (udpBeaconBuffer != null)
                 {
                     var beaconResponse = Encoding.ASCII.GetString(udpBeaconBuffer, 0, udpBeaconBuffer.Length);
@@ -77,7 +77,7 @@ namespace gc_commons.Devices
             }
             // Re-arms the receive after every datagram, including ignored ones; without it only
             // one beacon would ever be seen.
-            stream.BeginReceive(new AsyncCallback(BeaconReceivedCallback), stream);
+            udpClient.BeginReceive(new AsyncCallback(BeaconReceivedCallback), udpClient);
         }
 
         public void Start(BeaconCallback callback)

@@ -54,17 +54,17 @@ namespace gc_commons.Devices
         }
         public static GC200 buildGC200Device(string IPAddress)
         {
-            GC200 gC200Device = new GC200();
-            gC200Device.Address = IPAddress;
+            GC200 gc200 = new GC200();
+            gc200.Address = IPAddress;
             try
             {
-                gC200Device.Populate();
+                gc200.Populate();
             }
             catch (WebException)
             {
                 return null;
             }
-            return gC200Device;
+            return gc200;
         }
 
         public static Device buildDeviceFromVersion(string version)

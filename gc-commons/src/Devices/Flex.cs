@@ -102,9 +102,9 @@ namespace gc_commons.Devices
 
     internal override void Populate()
     {
-      GCConnect Conn = new GCConnect();
+      GCConnect connection = new GCConnect();
 
-      Conn.ConnectTcp(Address, 4998);
+      connection.ConnectTcp(Address, 4998);
       try
       {
         Id info = new Id().Get<Id>(Address);
@@ -118,11 +118,11 @@ namespace gc_commons.Devices
         Version = info.FirmwareVersion;
 
         // Drops the first four characters of the reply. A reply shorter than that throws.
-        MAC_Address = Conn.RunCommand("getmac\r", "MAC").Substring(4).Trim();
+        MAC_Address = connection.RunCommand("getmac\r", "MAC").Substring(4).Trim();
       }
       finally
       {
-        Conn.DisconnectTcp();
+        connection.DisconnectTcp();
       }
     }
 
@@ -211,32 +211,32 @@ namespace gc_commons.Devices
     public void SetBrand(string make, string model, string host)
     {
 
-      GCConnect Conn = new GCConnect();
+      GCConnect connection = new GCConnect();
 
-      Conn.ConnectTcp(Address, 4998);
+      connection.ConnectTcp(Address, 4998);
       // Each command ends in a carriage return, and the device answers ERR 004 without it.
-      Conn.RunCommand("setbrand," + make + "," + model + "," + host + "\r", "brand");
-      Conn.DisconnectTcp();
+      connection.RunCommand("setbrand," + make + "," + model + "," + host + "\r", "brand");
+      connection.DisconnectTcp();
     }
 
     public void SetMac(string Mac)
     {
 
-      GCConnect Conn = new GCConnect();
+      GCConnect connection = new GCConnect();
 
-      Conn.ConnectTcp(Address, 4998);
-      Conn.RunCommand("setmac," + Mac + "\r", "setmac");
-      Conn.DisconnectTcp();
+      connection.ConnectTcp(Address, 4998);
+      connection.RunCommand("setmac," + Mac + "\r", "setmac");
+      connection.DisconnectTcp();
     }
 
     public void SetMac(string Mac, string make, string model, string host)
     {
 
-      GCConnect Conn = new GCConnect();
+      GCConnect connection = new GCConnect();
 
-      Conn.ConnectTcp(Address, 4998);
-      Conn.RunCommand("setmac," + Mac + "," + make + "," + model + "," + host + "\r", "setmac");
-      Conn.DisconnectTcp();
+      connection.ConnectTcp(Address, 4998);
+      connection.RunCommand("setmac," + Mac + "," + make + "," + model + "," + host + "\r", "setmac");
+      connection.DisconnectTcp();
     }
 
     public override bool IsWifi()

@@ -84,11 +84,11 @@ namespace gc_commons.Devices
 
         internal override void Populate()
         {
-            var connector = new GCConnect();
-            connector.ConnectTcp(Address, 4998);
+            var connection = new GCConnect();
+            connection.ConnectTcp(Address, 4998);
             try
             {
-                Version = connector.RunCommandAnyResponse("getversion\r");
+                Version = connection.RunCommandAnyResponse("getversion\r");
                 // defaultModel knows only "06" and "12". Any other DeviceID throws
                 // KeyNotFoundException.
                 Model = defaultModel[DeviceID];
@@ -114,7 +114,7 @@ namespace gc_commons.Devices
             }
             finally
             {
-                connector.DisconnectTcp();
+                connection.DisconnectTcp();
             }
         }
 

@@ -130,9 +130,9 @@ namespace gc_commons.Devices
             Line = ident.line;
             Host = ident.host;
 
-            Unit u = new Unit().Get<Unit>(Address);
-            SerialNumber = u.SN;
-            UnitAddress = u.address;
+            Unit unit = new Unit().Get<Unit>(Address);
+            SerialNumber = unit.SN;
+            UnitAddress = unit.address;
 
             // Runs last. A WebException here only blanks WebpageVersion and does not abort
             // population.
@@ -242,17 +242,17 @@ namespace gc_commons.Devices
 
         public bool WebpagesAreDev()
         {
-            decimal pcbVersion = DecimalWebpageVersion();
+            decimal pageVersion = DecimalWebpageVersion();
             // Any non-zero fractional part, such as 2.5, marks the pages as dev, except the current
             // release's own. 0 means unknown and is never dev.
-            return pcbVersion != 0 && (pcbVersion % 1) != 0 && pcbVersion != CURRENT_WEBPAGE_VERSION;
+            return pageVersion != 0 && (pageVersion % 1) != 0 && pageVersion != CURRENT_WEBPAGE_VERSION;
         }
 
         public bool WebpagesAreCurrent()
         {
-            decimal pcbVersion = DecimalWebpageVersion();
+            decimal pageVersion = DecimalWebpageVersion();
             // An unknown version (0) is never current.
-            return pcbVersion != 0 && pcbVersion >= CURRENT_WEBPAGE_VERSION;
+            return pageVersion != 0 && pageVersion >= CURRENT_WEBPAGE_VERSION;
         }
 
         public override bool isValidVersion()

@@ -86,20 +86,20 @@ namespace gc_commons.Devices
 
         internal override void Populate()
         {
-            var connector = new GCConnect();
-            connector.ConnectTcp(Address, 4998);
+            var connection = new GCConnect();
+            connection.ConnectTcp(Address, 4998);
             try
             {
-                Version = connector.RunCommandAnyResponse("getversion\r");
+                Version = connection.RunCommandAnyResponse("getversion\r");
                 // Drops the first 11 characters of the reply. A reply shorter than that throws
                 // ArgumentOutOfRangeException.
-                MAC_Address = connector.RunCommand("getmac\r", "MACaddress").Substring(11).Trim();
+                MAC_Address = connection.RunCommand("getmac\r", "MACaddress").Substring(11).Trim();
                 // A DeviceID missing from defaultModel throws KeyNotFoundException.
                 Model = defaultModel[DeviceID];
             }
             finally
             {
-                connector.DisconnectTcp();
+                connection.DisconnectTcp();
             }
         }
 
@@ -177,12 +177,12 @@ namespace gc_commons.Devices
 
         public void SetBrand(string make, string model, string host)
         {
-            var connector = new GCConnect();
-            connector.ConnectTcp(Address, 4998);
+            var connection = new GCConnect();
+            connection.ConnectTcp(Address, 4998);
             // Fields are joined with commas, so a comma inside make, model or host shifts the
             // fields the unit receives.
-            connector.RunCommand($"setbrand,{make},{model},{host}\r", "setbrand");
-            connector.DisconnectTcp();
+            connection.RunCommand($"setbrand,{make},{model},{host}\r", "setbrand");
+            connection.DisconnectTcp();
         }
 
         public override Learner GetNewLearner()

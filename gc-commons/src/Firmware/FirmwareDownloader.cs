@@ -25,8 +25,8 @@ namespace gc_commons.Firmware
             {
                 if (record.Device == device && record.Asset == asset && record.Type == type)
                 {
-                    byte[] content = client.DownloadData(@record.Location);
-                    return new FirmwareResource(@record, content);
+                    byte[] content = client.DownloadData(record.Location);
+                    return new FirmwareResource(record, content);
                 }
             }
             return null;
@@ -35,8 +35,8 @@ namespace gc_commons.Firmware
         private void loadFirmwareRecords()
         {
             // parse the CSV
-            CsvReader csvRecords = new CsvReader(new StringReader(client.DownloadString(FIRMWARE_CSV_LOCATION)));
-            records = csvRecords.GetRecords<FirmwareRecord>().ToList();
+            CsvReader csvReader = new CsvReader(new StringReader(client.DownloadString(FIRMWARE_CSV_LOCATION)));
+            records = csvReader.GetRecords<FirmwareRecord>().ToList();
         }
     }
 }

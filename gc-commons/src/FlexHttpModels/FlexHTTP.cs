@@ -66,8 +66,8 @@ namespace gc_commons.FlexHttpModels
             // GetResponse throws WebException on a non-success status, so no JSON is parsed then.
             using (WebResponse response = request.GetResponse())
             {
-                Stream getResponse = response.GetResponseStream();
-                responseBody = new StreamReader(getResponse).ReadToEnd();
+                Stream responseStream = response.GetResponseStream();
+                responseBody = new StreamReader(responseStream).ReadToEnd();
             }
 
             return JsonConvert.DeserializeObject<T>(responseBody);
@@ -138,9 +138,9 @@ namespace gc_commons.FlexHttpModels
             // The writer must be disposed before GetResponse so the whole body is flushed to the
             // request stream; the response then belongs to the caller, who must dispose it.
             using (Stream stream = request.GetRequestStream())
-            using (var file = new StreamWriter(stream))
+            using (var writer = new StreamWriter(stream))
             {
-                file.Write(jsonSerialized);
+                writer.Write(jsonSerialized);
             }
 
             return (HttpWebResponse)request.GetResponse();
