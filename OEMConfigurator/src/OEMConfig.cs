@@ -95,10 +95,9 @@ namespace OEMConfigurator
 		{
 			// Logo and the per-tool icons and logos are not taken from this JSON; their getters
 			// read the resources directly on each access.
-			string ret = Properties.Resources.OEMConfig;
 			// The embedded OEMConfig string resource must be JSON whose keys match these property
 			// names; keys that are absent leave the matching property at its default.
-			return JsonConvert.DeserializeObject<OEMConfig>(ret);
+			return JsonConvert.DeserializeObject<OEMConfig>(Properties.Resources.OEMConfig);
 		}
 
 		/// <summary>

@@ -79,7 +79,6 @@ namespace gc_commons {
         /// <param name="port">The connection port for the GC connect system.</param>
         /// <returns></returns>
         public bool ConnectTcp(string ipAddress, int port = DEFAULT_PORT) {
-            TcpStream tcpStream = this.tcpStream;
             // Clears the buffer before connecting so stale data from an earlier session can't be
             // read as a reply.
             tcpStream.ClearBuffer();

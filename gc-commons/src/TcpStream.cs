@@ -102,8 +102,7 @@ namespace gc_commons {
         /// </summary>
         /// <param name="message">The message to Send</param>
         public void Send(string message) {
-            byte[] buf = Encoding.ASCII.GetBytes(message);
-            Send(buf);
+            Send(Encoding.ASCII.GetBytes(message));
             // Set only after the write returns without throwing.
             LastCommandSent = message;
         }

@@ -42,7 +42,7 @@ namespace gc_commons {
             }
             //We should get a successful web response, hopefully the same HTML as a browser gets.
             //The response and its reader are closed even when the read fails.
-            using (HttpWebResponse response = (HttpWebResponse) request.GetResponse())
+            using (WebResponse response = request.GetResponse())
             using (var streamReader = new StreamReader(response.GetResponseStream())) {
                 //Walk the response. 
                 streamReader.ReadToEnd();

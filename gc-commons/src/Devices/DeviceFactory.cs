@@ -13,7 +13,7 @@ namespace gc_commons.Devices
             bool gc100Connected = false;
             try
             {
-                gc100Connected = gcConnect.ConnectTcp(ipAddress.ToString(), 4998);
+                gc100Connected = gcConnect.ConnectTcp(ipAddress, 4998);
             }
             catch (TimeoutException) { gc100Connected = false; }
             // A failed connection on port 4998 is taken to mean the unit only speaks Telnet, so

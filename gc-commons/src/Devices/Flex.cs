@@ -198,8 +198,7 @@ namespace gc_commons.Devices
       {
         try
         {
-          int i = Convert.ToInt32(pcb_ver[2], 16);
-          return i > 8;
+          return Convert.ToInt32(pcb_ver[2], 16) > 8;
         }
         catch (FormatException)
         {

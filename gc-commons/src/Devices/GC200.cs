@@ -151,7 +151,7 @@ namespace gc_commons.Devices
             try
             {
                 string versionString;
-                using (var webResponse = (HttpWebResponse)request.GetResponse())
+                using (var webResponse = request.GetResponse())
                 using (var reader = new System.IO.StreamReader(webResponse.GetResponseStream()))
                 {
                     versionString = reader.ReadToEnd();
@@ -171,9 +171,7 @@ namespace gc_commons.Devices
 
         public bool ManifestIsValid()
         {
-            var manifest = new Manifest();
-            var resp = manifest.Post(Address);
-            return resp.Success;
+            return new Manifest().Post(Address).Success;
         }
 
         public override bool IsIRDevice()
@@ -302,15 +300,12 @@ namespace gc_commons.Devices
 
         public Response SetMac(Id id, string password)
         {
-            var resp = id.Put(Address, password);
-            return resp;
+            return id.Put(Address, password);
         }
 
         public Response SetLEDPattern(string sequence)
         {
-            var ledp = new LEDPattern { sequence = sequence };
-            var resp = ledp.Put(Address);
-            return resp;
+            return new LEDPattern { sequence = sequence }.Put(Address);
         }
 
         public override bool IsWifi()
@@ -339,14 +334,12 @@ namespace gc_commons.Devices
 
         public void Format()
         {
-            var format = new Format();
-            format.Post(Address);
+            new Format().Post(Address);
         }
 
         public void Reboot()
         {
-            var reset = new Reset();
-            reset.Post(Address);
+            new Reset().Post(Address);
         }
 
         /// <summary>

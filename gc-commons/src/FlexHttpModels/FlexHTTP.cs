@@ -66,8 +66,7 @@ namespace gc_commons.FlexHttpModels
             // GetResponse throws WebException on a non-success status, so no JSON is parsed then.
             using (WebResponse response = request.GetResponse())
             {
-                Stream responseStream = response.GetResponseStream();
-                responseBody = new StreamReader(responseStream).ReadToEnd();
+                responseBody = new StreamReader(response.GetResponseStream()).ReadToEnd();
             }
 
             return JsonConvert.DeserializeObject<T>(responseBody);

@@ -22,7 +22,7 @@ namespace gc_commons.HttpModels
             request.Accept = "application/json";
             request.ContentType = "application/json";
             request.Method = "GET";
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            WebResponse response = request.GetResponse();
 
 
             String result = new StreamReader(response.GetResponseStream()).ReadToEnd();
