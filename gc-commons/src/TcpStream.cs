@@ -88,9 +88,9 @@ namespace gc_commons {
                     return;
                 }
                 // Bytes above 127 become '?'. A reply may arrive split across several callbacks.
-                string myCompleteMessage = Encoding.ASCII.GetString(readBuffer, 0, bytesRead);
+                string received = Encoding.ASCII.GetString(readBuffer, 0, bytesRead);
                 // Written on the callback thread, while other threads read and clear it.
-                OutputBuffer = OutputBuffer + myCompleteMessage;
+                OutputBuffer = OutputBuffer + received;
                 stream.BeginRead(readBuffer, 0, readBuffer.Length, DoRead, null);
             } catch (Exception) {
                 //Connection dropped, just eat it.

@@ -10,15 +10,15 @@ namespace gc_commons.Devices
         {
             Device dev;
             GCConnect gcConnect = new GCConnect();
-            bool gc100Connected = false;
+            bool connected = false;
             try
             {
-                gc100Connected = gcConnect.ConnectTcp(ipAddress, 4998);
+                connected = gcConnect.ConnectTcp(ipAddress, 4998);
             }
-            catch (TimeoutException) { gc100Connected = false; }
+            catch (TimeoutException) { connected = false; }
             // A failed connection on port 4998 is taken to mean the unit only speaks Telnet, so
             // the version query is skipped.
-            if (gc100Connected)
+            if (connected)
             {
                 string resp = gcConnect.RunCommandAnyResponse("getversion\r");
                 gcConnect.DisconnectTcp();
